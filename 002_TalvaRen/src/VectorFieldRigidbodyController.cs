@@ -1,0 +1,33 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace TalvaRen
+{
+    [RequireComponent(typeof(Rigidbody))]
+    public class VectorFieldRigidbodyController : MonoBehaviour
+    {
+        public List<VectorField> customVectorFields;
+
+        public bool allVectorFields = true;
+
+        Rigidbody r;
+
+        // Use this for initialization
+        void Start()
+        {
+            r = GetComponent<Rigidbody>();
+        }
+
+        // Update is called once per frame
+        void Update()
+        {
+            // Needs the manager to exist, which happens once any VectorField has started.
+            Vector3 f = (allVectorFields) ? VectorFieldManager.Instance.GetSumForce(transform.position) :
+                                            VectorFieldManager.Instance.GetSumForce(transform.position, customVectorFields);
+
+            // Called every rendered frame; each call adds force that builds up until the next
+            // physics step.
+            if (f != Vector3.zero) r.AddForce(f);
+        }
+    }
+}
