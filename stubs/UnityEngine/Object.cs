@@ -216,7 +216,7 @@ namespace UnityEngine
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
-                    if (f.IsNotSerialized || f.IsInitOnly) continue;
+                    if (f.IsInitOnly || f.GetCustomAttribute<NonSerializedAttribute>() != null) continue;
                     object value = f.GetValue(source);
                     if (value is Object o && map.TryGetValue(o, out Object mapped)) value = mapped;
                     else if (value is ICloneable && value is Array) value = ((Array)value).Clone();

@@ -1,0 +1,177 @@
+using System.Collections.Generic;
+using System.Text;
+using TalvaRen;
+using UnityEngine;
+using Xunit;
+
+public class TalvaRenTests
+{
+    // A 2x2x2 field of unit size whose nodes with x index 0 point forward and those with 1 point right.
+    // File lines hold z, x, y.
+    static VectorField MakeField(float magnitude = 2)
+    {
+        StringBuilder file = new StringBuilder("2, 2, 2\n1, 1, 1\n0, 0, 0");
+        for (int j = 0; j < 2; j++)
+            for (int i = 0; i < 2; i++)
+                for (int l = 0; l < 2; l++)
+                    file.Append(i == 0 ? "\n1, 0, 0" : "\n0, 1, 0");
+        VectorField field = new GameObject("Field").AddComponent<VectorField>();
+        field.vectorFile = new TextAsset(file.ToString());
+        field.magnitude = magnitude;
+        return field;
+    }
+
+    [Fact]
+    public void FieldReadsItsFileRegistersAndAnswersForPointsInsideOnly()
+    {
+        Host.Reset();
+        VectorField field = MakeField();
+        Host.Step();
+
+        Assert.True(field.GetComponent<VectorFieldManager>() == VectorFieldManager.Instance);
+        Assert.True(field.GetForceAtPoint(new Vector3(-0.4f, 0.3f, 0.2f)) == new Vector3(0, 0, 2));
+        Assert.True(field.GetForceAtPoint(new Vector3(0.4f, -0.3f, 0)) == new Vector3(2, 0, 0));
+        Assert.True(field.GetForceAtPoint(new Vector3(5, 0, 0)) == Vector3.zero);
+        Assert.Equal(8, field.GetRaySize().x * field.GetRaySize().y * field.GetRaySize().z);
+
+        for (int n = 0; n < 30; n++)
+        {
+            Assert.True(field.IsPointInField(field.GetPointInField()));
+            Assert.True(field.IsPointInField(field.GetPointOnEdge()));
+            Assert.True(field.IsPointInField(field.GetPointOnVolume()));
+            Vector3 corner = field.GetRandomCorner();
+            Assert.Equal(0.5f, Mathf.Abs(corner.x), 4);
+            Assert.Equal(0.5f, Mathf.Abs(field.GetRandomRay().origin.z), 4);
+        }
+
+        // Box and one arrow a node; the cone placeholder is loaded on the first draw.
+        Host.DrawGizmos();
+        Assert.Equal(12 + 8, Gizmos.lines.Count);
+        Host.DrawGizmos();
+        Assert.Equal(8, Gizmos.meshesDrawn);
+    }
+
+    [Fact]
+    public void FieldWithoutFileStillRegisters()
+    {
+        Host.Reset();
+        VectorField field = new GameObject("Empty").AddComponent<VectorField>();
+        Host.Step();
+        Assert.True(field.GetComponent<VectorFieldManager>() == VectorFieldManager.Instance);
+    }
+
+    [Fact]
+    public void ManagerSumsEveryFieldOrOnlyTheListGiven()
+    {
+        Host.Reset();
+        VectorField a = MakeField(2);
+        VectorField b = MakeField(3);
+        b.transform.position = new Vector3(0.6f, 0, 0);
+        Host.Step();
+
+        Vector3 p = new Vector3(0.3f, 0, 0);
+        Assert.True(VectorFieldManager.Instance.GetSumForce(p) == new Vector3(2, 0, 3));
+        Assert.True(VectorFieldManager.Instance.GetSumForce(p, new List<VectorField> { b }) == new Vector3(0, 0, 3));
+    }
+
+    [Fact]
+    public void EmitterEmitsAtTheRateWithTheFieldsForceForEveryEmissionType()
+    {
+        foreach (Emission type in System.Enum.GetValues(typeof(Emission)))
+        {
+            Host.Reset();
+            VectorField field = MakeField(2);
+            VectorFieldParticleEmitter emitter = new GameObject("Emitter").AddComponent<VectorFieldParticleEmitter>();
+            ParticleSystem ps = emitter.GetComponent<ParticleSystem>();
+            var emission = ps.emission;
+            emission.rateOverTime = 25;
+            emitter.vectorField = field;
+            emitter.emissionType = type;
+            Host.Run(60);
+
+            ParticleSystem.Particle[] buffer = new ParticleSystem.Particle[100];
+            int count = ps.GetParticles(buffer);
+            // One a period at most; the leftover of each period is dropped.
+            Assert.InRange(count, 12, 25);
+            for (int i = 0; i < count; i++) Assert.Equal(2f, buffer[i].velocity.magnitude, 3);
+        }
+    }
+
+    [Fact]
+    public void ParticleControllerSteersParticlesInsideTheFieldOnly()
+    {
+        Host.Reset();
+        MakeField(2);
+        ParticleSystem ps = new GameObject("Particles").AddComponent<ParticleSystem>();
+        ps.Stop();
+        ps.gameObject.AddComponent<VectorFieldParticleController>();
+        ps.Emit(new ParticleSystem.EmitParams { position = new Vector3(0.4f, 0, 0), velocity = Vector3.zero }, 1);
+        ps.Emit(new ParticleSystem.EmitParams { position = new Vector3(9, 0, 0), velocity = Vector3.up }, 1);
+        Host.Run(6);
+
+        ParticleSystem.Particle[] buffer = new ParticleSystem.Particle[2];
+        ps.GetParticles(buffer);
+        Assert.True(buffer[0].velocity.x > 0.1f && buffer[0].velocity.x < 2f);
+        Assert.Equal(0f, buffer[0].velocity.y, 4);
+        Assert.True(buffer[1].velocity == Vector3.up);
+    }
+
+    [Fact]
+    public void RigidbodyControllerPushesTheBodyByTheFieldsForce()
+    {
+        Host.Reset();
+        MakeField(2);
+        GameObject body = new GameObject("Body");
+        body.transform.position = new Vector3(0.3f, 0, 0);
+        body.AddComponent<VectorFieldRigidbodyController>();
+        Host.Run(30);
+
+        Vector3 v = body.GetComponent<Rigidbody>().velocity;
+        Assert.InRange(v.x, 0.8f, 1.2f);
+        Assert.Equal(0f, v.z, 4);
+    }
+
+    [Fact]
+    public void AnimatedFieldTakesItsMagnitudeFromTheCurveAndLoops()
+    {
+        Host.Reset();
+        VectorField field = MakeField();
+        field.curveAnimation = ScriptableObject.CreateInstance<CurveAnimation>();
+        field.curveAnimation.curve = AnimationCurve.Linear(0, 0, 1, 1);
+        field.curveAnimation.amplitude = 10;
+        field.animateMagnitude = true;
+
+        Host.Run(25, 0.02f);
+        Assert.Equal(5f, field.magnitude, 3);
+        Host.Run(40, 0.02f);
+        Assert.Equal(3f, field.magnitude, 3);
+    }
+
+    [Fact]
+    public void FlyerShootsTowardItsTargetAndRotatorsTurn()
+    {
+        Host.Reset();
+        GameObject target = new GameObject("Target");
+        target.transform.position = new Vector3(100, 0, 0);
+        DemoFlyer flyer = new GameObject("Flyer").AddComponent<DemoFlyer>();
+        flyer.target = target.transform;
+        flyer.randomOffset = 0;
+        flyer.pulseDistance = 90;
+        TalvaRen.Rotate spin = new GameObject("Spin").AddComponent<TalvaRen.Rotate>();
+        RotateAround orbit = new GameObject("Orbit").AddComponent<RotateAround>();
+        orbit.transform.position = new Vector3(5, 0, 0);
+        orbit.origin = target.transform;
+        orbit.speed = 90;
+
+        Host.Step();
+        Assert.True(flyer.GetComponent<Rigidbody>().velocity == new Vector3(20, 0, 0));
+        Host.Run(59);
+        // Pulses stop once it is within pulseDistance.
+        Vector3 v = flyer.GetComponent<Rigidbody>().velocity;
+        Assert.InRange(v.x, 30f, 130f);
+        Assert.True(Vector3.Distance(flyer.transform.position, target.transform.position) < 90);
+
+        Assert.Equal(50f, Quaternion.Angle(Quaternion.identity, spin.transform.rotation), 1);
+        Assert.True(Vector3.Distance(orbit.transform.position, new Vector3(100, 0, 95)) < 2);
+    }
+}
