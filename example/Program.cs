@@ -12,9 +12,11 @@ static class Program
         switch (scene)
         {
             case "vectorfield": TalvaRenScenes.VectorFieldScene(rest); break;
+            case "server": ServerScenes.ServerScene(rest); break;
+            case "speed": ServerScenes.SpeedScene(rest); break;
             default:
                 Console.WriteLine("usage: dotnet run --project example -- <scene> [args]");
-                Console.WriteLine("scenes: vectorfield [file]");
+                Console.WriteLine("scenes: vectorfield [file], server <deviceID>, speed");
                 return 1;
         }
         return 0;
