@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine: UI widgets (InputField, Button, Text), UnityEvent, the EventSystem's
 // selection and the SceneManagement namespace.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.Events
