@@ -12,9 +12,12 @@ static class Program
         switch (scene)
         {
             case "vectorfield": TalvaRenScenes.VectorFieldScene(rest); break;
+            case "fm": BluntScenes.FmScene(rest); break;
+            case "image": BluntScenes.ImageScene(rest); break;
+            case "music": BluntScenes.MusicScene(rest); break;
             default:
                 Console.WriteLine("usage: dotnet run --project example -- <scene> [args]");
-                Console.WriteLine("scenes: vectorfield [file]");
+                Console.WriteLine("scenes: vectorfield [file], fm [out.wav], image [out.wav], music [out.wav]");
                 return 1;
         }
         return 0;

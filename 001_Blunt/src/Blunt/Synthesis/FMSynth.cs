@@ -434,7 +434,7 @@ namespace Blunt.Synthesis
                 readInSignal = output.GetVector(n);
                 // Linear ramp from the start value to the goal, clamped at 1 so the result holds
                 // at the goal once reached.
-                sMax = Vector4f.Min(del * omegaV, vFinalOne);
+                sMax = VectorOperations.Min(del * omegaV, vFinalOne);
                 resultV = goalV * (sMax) + stV * (vFinalOne - sMax);
                 del += four;
                 multMask = readInSignal & multMaskIsZero | multMaskIsZero.AndNot(vFinalOne);
@@ -528,7 +528,7 @@ namespace Blunt.Synthesis
             for (int n = 0; n < nSamples; n += 4)
             {
                 // compute modded EF to push into freq
-                mask = Vector4f.Max(mod.GetVector(n), ModZValue);
+                mask = VectorOperations.Max(mod.GetVector(n), ModZValue);
 
                 mask += envelopeRescale.GetVector(n) * EWrapper;
                 mask = (mask + PadM126) * VPH12;

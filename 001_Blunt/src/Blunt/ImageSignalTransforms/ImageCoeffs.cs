@@ -1,0 +1,14 @@
+namespace Blunt.ImageSignalTransforms
+{
+  // The coefficients an image analysis yields.
+  public interface ImageCoeffs
+  {
+  }
+
+  public enum ColourComponent
+  {
+    Red,
+    Green,
+    Blue
+  }
+}
