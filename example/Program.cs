@@ -12,11 +12,14 @@ static class Program
         switch (scene)
         {
             case "vectorfield": TalvaRenScenes.VectorFieldScene(rest); break;
+            case "fm": BluntScenes.FmScene(rest); break;
+            case "image": BluntScenes.ImageScene(rest); break;
+            case "music": BluntScenes.MusicScene(rest); break;
             case "server": ServerScenes.ServerScene(rest); break;
             case "speed": ServerScenes.SpeedScene(rest); break;
             default:
                 Console.WriteLine("usage: dotnet run --project example -- <scene> [args]");
-                Console.WriteLine("scenes: vectorfield [file], server <deviceID>, speed");
+                Console.WriteLine("scenes: vectorfield [file], fm [out.wav], image [out.wav], music [out.wav], server <deviceID>, speed");
                 return 1;
         }
         return 0;
