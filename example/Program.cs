@@ -12,9 +12,15 @@ static class Program
         switch (scene)
         {
             case "vectorfield": TalvaRenScenes.VectorFieldScene(rest); break;
+            case "planet": SceneScripts.Planet(rest); break;
+            case "chain": SceneScripts.Chain(rest); break;
+            case "hexgrid": SceneScripts.HexGrid(rest); break;
+            case "draw": SceneScripts.Draw(rest); break;
+            case "levels": SceneScripts.LevelScene(rest); break;
+            case "motion": SceneScripts.Motion(rest); break;
             default:
                 Console.WriteLine("usage: dotnet run --project example -- <scene> [args]");
-                Console.WriteLine("scenes: vectorfield [file]");
+                Console.WriteLine("scenes: vectorfield [file], planet [seed], chain [count], hexgrid, draw, levels, motion (LASP_INPUT=file.wav for the audio level)");
                 return 1;
         }
         return 0;

@@ -57,7 +57,7 @@ namespace Lasp
             if (path != null) ReadWav(path);
             ResetFilters();
             Array.Clear(peaks);
-            lastTime = Time.time;
+            lastTime = Mathf.Max(0f, Time.time - Time.deltaTime);
         }
 
         // Channels are mixed down to one.
