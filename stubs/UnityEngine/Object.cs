@@ -123,14 +123,6 @@ namespace UnityEngine
             return null;
         }
 
-        public T[] GetComponents<T>()
-        {
-            List<T> found = new List<T>();
-            foreach (Component c in components)
-                if (c is T t && !c.destroyed) found.Add(t);
-            return found.ToArray();
-        }
-
         public void SetActive(bool value)
         {
             if (value == active) return;
@@ -235,7 +227,6 @@ namespace UnityEngine
 
         public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
         public Component GetComponent(Type type) { return gameObject.GetComponent(type); }
-        public T[] GetComponents<T>() { return gameObject.GetComponents<T>(); }
     }
 
     public class Behaviour : Component
@@ -265,8 +256,6 @@ namespace UnityEngine
         {
             Host.invokes.Add(new Host.Invocation { owner = this, method = methodName, next = Time.time + time, rate = repeatRate });
         }
-
-        public void CancelInvoke() { Host.invokes.RemoveAll(i => i.owner == this); }
 
         public static void print(object message) { Debug.Log(message); }
     }

@@ -90,8 +90,6 @@ namespace UnityEngine
         public float startSize { get; set; } = 1f;
         public float startLifetime { get; set; } = 5f;
         public float startSpeed { get; set; } = 5f;
-        public int particleCount { get { return particles.Count; } }
-        public bool isPlaying { get { return playing; } }
         internal float rateOverTime = 10f;
 
         public EmissionModule emission { get { return new EmissionModule(this); } }
@@ -133,7 +131,6 @@ namespace UnityEngine
             public float startLifetime { get { return m_Lifetime; } set { m_Lifetime = value; lifetimeSet = true; } }
         }
 
-        public void Play() { playing = true; }
         public void Stop() { playing = false; }
 
         public void Emit(int count)

@@ -13,8 +13,6 @@ namespace UnityEngine
 
         public Bounds(Vector3 center, Vector3 size) { this.center = center; this.size = size; }
 
-        public Vector3 min { get { return center - size * 0.5f; } }
-        public Vector3 max { get { return center + size * 0.5f; } }
     }
 
     public class Mesh : Object
@@ -24,7 +22,6 @@ namespace UnityEngine
         Vector4[] m_Tangents = new Vector4[0];
         int[] m_Triangles = new int[0];
 
-        public bool isDynamic { get; private set; }
         public Bounds bounds { get; set; }
         public int vertexCount { get { return m_Vertices.Length; } }
 
@@ -34,7 +31,8 @@ namespace UnityEngine
         public Vector4[] tangents { get { return (Vector4[])m_Tangents.Clone(); } set { m_Tangents = (Vector4[])value.Clone(); } }
         public int[] triangles { get { return (int[])m_Triangles.Clone(); } set { m_Triangles = (int[])value.Clone(); } }
 
-        public void MarkDynamic() { isDynamic = true; }
+        // Nothing is uploaded to a GPU here.
+        public void MarkDynamic() { }
 
         public void RecalculateBounds()
         {
@@ -73,8 +71,7 @@ namespace UnityEngine
                 m_Normals = m_Normals,
                 m_Tangents = m_Tangents,
                 m_Triangles = m_Triangles,
-                bounds = bounds,
-                isDynamic = isDynamic
+                bounds = bounds
             };
         }
     }
@@ -180,7 +177,6 @@ namespace UnityEngine
     public class Light : Behaviour
     {
         public Color color { get; set; } = Color.white;
-        public float intensity { get; set; } = 1f;
     }
 
     [Flags]

@@ -1,10 +1,9 @@
 // Stand-in for the Unity engine: the transform hierarchy.
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         Vector3 m_LocalPosition;
         Quaternion m_LocalRotation = Quaternion.identity;
@@ -22,7 +21,6 @@ namespace UnityEngine
 
         public int childCount { get { return children.Count; } }
         public Transform GetChild(int index) { return children[index]; }
-        public IEnumerator GetEnumerator() { return children.GetEnumerator(); }
 
         public void SetParent(Transform p) { SetParent(p, true); }
 
@@ -81,7 +79,6 @@ namespace UnityEngine
         }
 
         public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 
         public Matrix4x4 localToWorldMatrix
         {
