@@ -250,26 +250,20 @@ namespace UnityEngine
         // Blends linearly between the keys on either side of time.
         public Color Evaluate(float time)
         {
-            Color c = colorKeys[colorKeys.Length - 1].color;
-            for (int i = 0; i < colorKeys.Length; i++)
-            {
-                if (time > colorKeys[i].time) continue;
-                if (i == 0) { c = colorKeys[0].color; break; }
-                GradientColorKey a = colorKeys[i - 1], b = colorKeys[i];
-                c = Color.Lerp(a.color, b.color, (time - a.time) / (b.time - a.time));
-                break;
-            }
-            float alpha = alphaKeys[alphaKeys.Length - 1].alpha;
-            for (int i = 0; i < alphaKeys.Length; i++)
-            {
-                if (time > alphaKeys[i].time) continue;
-                if (i == 0) { alpha = alphaKeys[0].alpha; break; }
-                GradientAlphaKey a = alphaKeys[i - 1], b = alphaKeys[i];
-                alpha = Mathf.Lerp(a.alpha, b.alpha, (time - a.time) / (b.time - a.time));
-                break;
-            }
-            c.a = alpha;
+            int i = Find(Array.ConvertAll(colorKeys, k => k.time), time, out float t);
+            Color c = i == 0 ? colorKeys[0].color : Color.Lerp(colorKeys[i - 1].color, colorKeys[i].color, t);
+            int j = Find(Array.ConvertAll(alphaKeys, k => k.time), time, out float u);
+            c.a = j == 0 ? alphaKeys[0].alpha : Mathf.Lerp(alphaKeys[j - 1].alpha, alphaKeys[j].alpha, u);
             return c;
+        }
+
+        // The first key at or after time (else the last), and how far time lies toward it from the one before.
+        static int Find(float[] times, float time, out float t)
+        {
+            int i = 0;
+            while (i < times.Length - 1 && time > times[i]) i++;
+            t = i == 0 ? 1 : Mathf.Clamp01((time - times[i - 1]) / (times[i] - times[i - 1]));
+            return i;
         }
     }
 
