@@ -199,15 +199,17 @@ namespace UnityEngine
             return clone;
         }
 
-        // Copies what Unity serializes: public fields and those marked SerializeField. A reference
-        // to an object inside the cloned tree points at its clone.
+        // Copies what Unity serializes: public fields and those marked SerializeField, and the
+        // engine components' settings. A reference to an object inside the cloned tree points at
+        // its clone.
         static void CopyFields(Component source, Component target, Dictionary<Object, Object> map)
         {
             for (Type t = source.GetType(); t != null && t != typeof(Component); t = t.BaseType)
             {
+                bool engine = t.Assembly == typeof(Object).Assembly;
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
+                    if (!engine && !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
                     if (f.IsInitOnly || f.GetCustomAttribute<NonSerializedAttribute>() != null) continue;
                     object value = f.GetValue(source);
                     if (value is Object o && map.TryGetValue(o, out Object mapped)) value = mapped;
