@@ -6,15 +6,15 @@ using Xunit;
 
 public class TalvaRenTests
 {
-    // A 2x2x2 field of unit size whose nodes with x index 0 point forward and those with 1 point right.
-    // File lines hold z, x, y.
-    static VectorField MakeField(float magnitude = 2)
+    // An nx by 2 by 2 field of unit size whose nodes with the last x index point right and the others
+    // forward. File lines hold z, x, y.
+    static VectorField MakeField(float magnitude = 2, int nx = 2)
     {
-        StringBuilder file = new StringBuilder("2, 2, 2\n1, 1, 1\n0, 0, 0");
+        StringBuilder file = new StringBuilder("2, " + nx + ", 2\n1, 1, 1\n0, 0, 0");
         for (int j = 0; j < 2; j++)
-            for (int i = 0; i < 2; i++)
+            for (int i = 0; i < nx; i++)
                 for (int l = 0; l < 2; l++)
-                    file.Append(i == 0 ? "\n1, 0, 0" : "\n0, 1, 0");
+                    file.Append(i < nx - 1 ? "\n1, 0, 0" : "\n0, 1, 0");
         VectorField field = new GameObject("Field").AddComponent<VectorField>();
         field.vectorFile = new TextAsset(file.ToString());
         field.magnitude = magnitude;
@@ -52,12 +52,64 @@ public class TalvaRenTests
     }
 
     [Fact]
-    public void FieldWithoutFileStillRegisters()
+    public void PointInTheMarginOfAFineGridGetsTheEdgeNodesForce()
+    {
+        Host.Reset();
+        VectorField field = MakeField(2, 11);
+        Host.Step();
+
+        Assert.True(field.GetForceAtPoint(new Vector3(0.58f, 0, 0)) == new Vector3(2, 0, 0));
+        Assert.True(field.GetForceAtPoint(new Vector3(-0.58f, 0, 0)) == new Vector3(0, 0, 2));
+    }
+
+    [Fact]
+    public void PointsOnFacesOfAScaledTurnedFieldCoverEachFaceAndStayOnTheBox()
+    {
+        Host.Reset();
+        Random.InitState(3);
+        VectorField field = MakeField();
+        field.size = new Vector3(3, 1, 2);
+        field.transform.localScale = new Vector3(2, 1, 0.5f);
+        field.transform.rotation = Quaternion.Euler(0, 90, 0);
+        Host.Step();
+
+        float[] half = { 1.5f, 0.5f, 1 };
+        foreach (Face face in System.Enum.GetValues(typeof(Face)))
+        {
+            float[] min = { 9, 9, 9 }, max = { -9, -9, -9 };
+            for (int n = 0; n < 100; n++)
+            {
+                Vector3 p = field.transform.InverseTransformPoint(field.GetPointOnFace(face));
+                float[] local = { p.x, p.y, p.z };
+                for (int a = 0; a < 3; a++)
+                {
+                    min[a] = Mathf.Min(min[a], local[a]);
+                    max[a] = Mathf.Max(max[a], local[a]);
+                }
+            }
+            // Along the face the points cover most of each side; across it they all lie on the face.
+            for (int a = 0; a < 3; a++)
+            {
+                Assert.InRange(min[a], -half[a] - 1e-3f, half[a] + 1e-3f);
+                Assert.InRange(max[a], -half[a] - 1e-3f, half[a] + 1e-3f);
+                float spread = max[a] - min[a];
+                Assert.True(spread < 1e-3f || spread > 1.6f * half[a], face + " axis " + a + " spread " + spread);
+            }
+        }
+    }
+
+    [Fact]
+    public void FieldWithoutFileRegistersAndTheSceneRunsOn()
     {
         Host.Reset();
         VectorField field = new GameObject("Empty").AddComponent<VectorField>();
+        TalvaRen.Rotate spin = new GameObject("Spin").AddComponent<TalvaRen.Rotate>();
         Host.Step();
         Assert.True(field.GetComponent<VectorFieldManager>() == VectorFieldManager.Instance);
+
+        // The field's FixedUpdate throws on every physics step; the other scripts still run.
+        Host.Run(29);
+        Assert.Equal(25f, Quaternion.Angle(Quaternion.identity, spin.transform.rotation), 1);
     }
 
     [Fact]

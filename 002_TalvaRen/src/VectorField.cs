@@ -119,9 +119,9 @@ namespace TalvaRen
 
             // Maps local position to the nearest node index. Example: 5 nodes, size 2, local x 0.3
             // gives 4 × 1.3 / 2 = 2.6, which rounds to 3.
-            int i = Mathf.RoundToInt((numVectors.x - 1) * ((localPos.x + x) / size.x));
-            int j = Mathf.RoundToInt((numVectors.y - 1) * ((localPos.y + y) / size.y));
-            int k = Mathf.RoundToInt((numVectors.z - 1) * ((localPos.z + z) / size.z));
+            int i = Mathf.Clamp(Mathf.RoundToInt((numVectors.x - 1) * ((localPos.x + x) / size.x)), 0, numVectors.x - 1);
+            int j = Mathf.Clamp(Mathf.RoundToInt((numVectors.y - 1) * ((localPos.y + y) / size.y)), 0, numVectors.y - 1);
+            int k = Mathf.Clamp(Mathf.RoundToInt((numVectors.z - 1) * ((localPos.z + z) / size.z)), 0, numVectors.z - 1);
 
             // UnityEngine.Ray stores a normalized direction, so the force length equals magnitude
             // for any non-zero file vector.
@@ -159,9 +159,10 @@ namespace TalvaRen
         /// </summary>
         public Vector3 GetPointOnFace(Face face)
         {
-            Vector3 right = transform.right * size.x;
-            Vector3 forward = transform.forward * size.z;
-            Vector3 up = transform.up * size.y;
+            Vector3 s = transform.localScale;
+            Vector3 right = transform.right * s.x * size.x;
+            Vector3 forward = transform.forward * s.z * size.z;
+            Vector3 up = transform.up * s.y * size.y;
 
             Vector3 pos = Vector3.zero;
 

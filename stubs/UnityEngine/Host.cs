@@ -165,8 +165,9 @@ namespace UnityEngine
             }
             catch (TargetInvocationException e)
             {
-                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
-                throw;
+                // As the player does: the exception is logged and the other scripts go on.
+                Debug.Log(e.InnerException);
+                return null;
             }
         }
 
