@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using TalvaRen;
 using UnityEngine;
@@ -6,11 +7,11 @@ using Xunit;
 
 public class TalvaRenTests
 {
-    // An nx by 2 by 2 field of unit size whose nodes with the last x index point right and the others
-    // forward. File lines hold z, x, y.
-    static VectorField MakeField(float magnitude = 2, int nx = 2)
+    // An nx by 2 by 2 field, of unit size unless the file gives another, whose nodes with the last x
+    // index point right and the others forward. File lines hold z, x, y.
+    static VectorField MakeField(float magnitude = 2, int nx = 2, string size = "1, 1, 1")
     {
-        StringBuilder file = new StringBuilder("2, " + nx + ", 2\n1, 1, 1\n0, 0, 0");
+        StringBuilder file = new StringBuilder("2, " + nx + ", 2\n" + size + "\n0, 0, 0");
         for (int j = 0; j < 2; j++)
             for (int i = 0; i < nx; i++)
                 for (int l = 0; l < 2; l++)
@@ -52,6 +53,32 @@ public class TalvaRenTests
     }
 
     [Fact]
+    public void FileWithDecimalsAndAFinalNewlineReadsTheSameWhereCommasMarkDecimals()
+    {
+        Host.Reset();
+        CultureInfo culture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+        culture.NumberFormat.NumberDecimalSeparator = ",";
+        culture.NumberFormat.NumberGroupSeparator = ".";
+        CultureInfo previous = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = culture;
+        try
+        {
+            VectorField field = new GameObject("Field").AddComponent<VectorField>();
+            field.vectorFile = new TextAsset("2, 2, 2\n2, 4, 0.5\n0, 0, 0" + new StringBuilder().Insert(0, "\n0.6, 0.08, 0", 8) + "\n");
+            field.magnitude = 1;
+            Host.Step();
+
+            Assert.True(field.size == new Vector3(4, 0.5f, 2));
+            Assert.True(field.GetForceAtPoint(new Vector3(1.9f, 0, 0)) == new Vector3(0.08f, 0, 0.6f).normalized);
+            Assert.True(field.GetForceAtPoint(new Vector3(2.2f, 0, 0)) == Vector3.zero);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = previous;
+        }
+    }
+
+    [Fact]
     public void PointInTheMarginOfAFineGridGetsTheEdgeNodesForce()
     {
         Host.Reset();
@@ -67,8 +94,7 @@ public class TalvaRenTests
     {
         Host.Reset();
         Random.InitState(3);
-        VectorField field = MakeField();
-        field.size = new Vector3(3, 1, 2);
+        VectorField field = MakeField(2, 2, "2, 3, 1");
         field.transform.localScale = new Vector3(2, 1, 0.5f);
         field.transform.rotation = Quaternion.Euler(0, 90, 0);
         Host.Step();
@@ -169,18 +195,21 @@ public class TalvaRenTests
     }
 
     [Fact]
-    public void RigidbodyControllerPushesTheBodyByTheFieldsForce()
+    public void RigidbodyControllerPushesTheBodyByTheFieldsForceAtAnyFrameRate()
     {
-        Host.Reset();
-        MakeField(2);
-        GameObject body = new GameObject("Body");
-        body.transform.position = new Vector3(0.3f, 0, 0);
-        body.AddComponent<VectorFieldRigidbodyController>();
-        Host.Run(30);
+        foreach (int frames in new[] { 30, 120 })
+        {
+            Host.Reset();
+            MakeField(2);
+            GameObject body = new GameObject("Body");
+            body.transform.position = new Vector3(0.3f, 0, 0);
+            body.AddComponent<VectorFieldRigidbodyController>();
+            Host.Run(frames, 0.5f / frames);
 
-        Vector3 v = body.GetComponent<Rigidbody>().velocity;
-        Assert.InRange(v.x, 0.8f, 1.2f);
-        Assert.Equal(0f, v.z, 4);
+            Vector3 v = body.GetComponent<Rigidbody>().velocity;
+            Assert.InRange(v.x, 0.9f, 1.1f);
+            Assert.Equal(0f, v.z, 4);
+        }
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using UnityEngine;
 
@@ -283,24 +284,24 @@ namespace TalvaRen
             string txtStr = vectorFile.text;
 
             // Trim below strips the carriage return left by Windows line endings.
-            string[] lines = Regex.Split(txtStr, "\n");
+            string[] lines = Regex.Split(txtStr.TrimEnd(), "\n");
 
             var numVStr = lines[0].Split(',');
-            var numV_y = (int)float.Parse(numVStr[1].Trim());
-            var numV_z = (int)float.Parse(numVStr[2].Trim());
-            var numV_x = (int)float.Parse(numVStr[0].Trim());
+            var numV_y = (int)float.Parse(numVStr[1].Trim(), CultureInfo.InvariantCulture);
+            var numV_z = (int)float.Parse(numVStr[2].Trim(), CultureInfo.InvariantCulture);
+            var numV_x = (int)float.Parse(numVStr[0].Trim(), CultureInfo.InvariantCulture);
             numVectors = new IntVector3(numV_y, numV_z, numV_x);
 
             var sizeStr = lines[1].Split(',');
-            var size_y = float.Parse(sizeStr[1].Trim());
-            var size_z = float.Parse(sizeStr[2].Trim());
-            var size_x = float.Parse(sizeStr[0].Trim());
-            Vector3 size = new Vector3(size_y, size_z, size_x);
+            var size_y = float.Parse(sizeStr[1].Trim(), CultureInfo.InvariantCulture);
+            var size_z = float.Parse(sizeStr[2].Trim(), CultureInfo.InvariantCulture);
+            var size_x = float.Parse(sizeStr[0].Trim(), CultureInfo.InvariantCulture);
+            size = new Vector3(size_y, size_z, size_x);
 
             var boundsStr = lines[2].Split(',');
-            var bounds_y = float.Parse(boundsStr[1].Trim());
-            var bounds_z = float.Parse(boundsStr[2].Trim());
-            var bounds_x = float.Parse(boundsStr[0].Trim());
+            var bounds_y = float.Parse(boundsStr[1].Trim(), CultureInfo.InvariantCulture);
+            var bounds_z = float.Parse(boundsStr[2].Trim(), CultureInfo.InvariantCulture);
+            var bounds_x = float.Parse(boundsStr[0].Trim(), CultureInfo.InvariantCulture);
             Vector3 bounds = new Vector3(bounds_y, bounds_z, bounds_x);
 
             Identity(numVectors);
@@ -312,9 +313,9 @@ namespace TalvaRen
             for (int i = 3; i < lines.Length; i++)
             {
                 var s = lines[i].Split(',');
-                var s_y = float.Parse(s[1].Trim());
-                var s_z = float.Parse(s[2].Trim());
-                var s_x = float.Parse(s[0].Trim());
+                var s_y = float.Parse(s[1].Trim(), CultureInfo.InvariantCulture);
+                var s_z = float.Parse(s[2].Trim(), CultureInfo.InvariantCulture);
+                var s_x = float.Parse(s[0].Trim(), CultureInfo.InvariantCulture);
                 Vector3 v = new Vector3(s_y, s_z, s_x);
 
                 directions.Add(v);

@@ -23,7 +23,7 @@ namespace TalvaRen
 
         void OnDisable()
         {
-            Instance = null;
+            if (Instance == this) Instance = null;
         }
 
 

@@ -18,15 +18,13 @@ namespace TalvaRen
             r = GetComponent<Rigidbody>();
         }
 
-        // Update is called once per frame
-        void Update()
+        void FixedUpdate()
         {
             // Needs the manager to exist, which happens once any VectorField has started.
             Vector3 f = (allVectorFields) ? VectorFieldManager.Instance.GetSumForce(transform.position) :
                                             VectorFieldManager.Instance.GetSumForce(transform.position, customVectorFields);
 
-            // Called every rendered frame; each call adds force that builds up until the next
-            // physics step.
+            // Called every physics step, so the force does not depend on the frame rate.
             if (f != Vector3.zero) r.AddForce(f);
         }
     }
