@@ -137,6 +137,7 @@ public class BluntTests
             Assert.Equal(32 * (2 * i + 0.5) / 255, colour.red[i], 9);
             Assert.Equal(112 / 255.0, colour.green[i], 9);
             Assert.Equal(0, colour.blue[i]);
+            Assert.Equal((colour.red[i] + colour.green[i]) / 3, intensity.intensity[i], 9);
         }
         Assert.Equal(64 / 765.0, intensity.intensity[1] - intensity.intensity[0], 9);
         Assert.Equal(ColourComponent.Red, ColourAnalysis.majorColourComponent(colour));
@@ -151,6 +152,20 @@ public class BluntTests
             Assert.Equal(32 * (6.5 - 2 * i) / 255, colour.green[i], 9);
         }
         Assert.Equal(-64 / 765.0, intensity.intensity[1] - intensity.intensity[0], 9);
+
+        // A kernel as long as the boxed axis is cut to the other axis: 4 x 8 upright, then 8 x 4 swapped.
+        settings = new ColourBoxFilterKernel1D.BoxFilterSettings { imageWidth = 4, imageHeight = 8, kernelSize = 1 };
+        ColourBoxFilterKernel1D.analyse(image, colour, settings);
+        ColourBoxFilterKernel1D.analyse(image, intensity, settings);
+        Assert.Equal(32 * 3 / 255.0, colour.red[3], 9);
+        Assert.Equal(32 * 3.5 / 255, colour.green[0], 9);
+        Assert.Equal((colour.red[3] + colour.green[3]) / 3, intensity.intensity[3], 9);
+        settings = new ColourBoxFilterKernel1D.BoxFilterSettings { imageWidth = 8, imageHeight = 4, kernelSize = 1, swapAxis = true };
+        ColourBoxFilterKernel1D.analyse(image, colour, settings);
+        ColourBoxFilterKernel1D.analyse(image, intensity, settings);
+        Assert.Equal(32 * 1.5 / 255, colour.red[0], 9);
+        Assert.Equal(32 * 0.5 / 255, colour.green[3], 9);
+        Assert.Equal((colour.red[0] + colour.green[0]) / 3, intensity.intensity[0], 9);
 
         // Excess counts only from the third entry of a run: blue's runs of two leave it out.
         colour.bufferSize = 8;
@@ -227,6 +242,17 @@ public class BluntTests
         synth.resynthesize(coeffs);
         Assert.NotSame(rebuilt, synth.bufferTwo);
 
+        // Voices made while the audio thread renders leave the list it is reading alone.
+        Exception thrown = null;
+        var audio = new System.Threading.Thread(() =>
+        {
+            try { for (int n = 0; n < 300; ++n) synth.process(new float[960], 480, 2, true); }
+            catch (Exception e) { thrown = e; }
+        });
+        audio.Start();
+        while (audio.IsAlive) synth.createVoice();
+        Assert.Null(thrown);
+
         v.release();
         List<float> p = Render(synth.process, 20, 480);
         Assert.True(p[0] > 0.05f && p[19] == 0f && v.enabled);
@@ -277,14 +303,14 @@ public class BluntTests
         token.resumeCallbacks(synth.getPlayHead(), 1.0);
         Assert.False(token.isCallbackPending);
 
-        // Disabled and resumed, it waits its delay plus the extra from the resume.
+        // Disabled and resumed, it waits what was left of its delay plus the extra from the resume.
         token.callbackIn(1.0);
         Render(synth.process, 20, 480);
         token.disableAnyCallbacks();
         Render(synth.process, 20, 480);
         token.resumeCallbacks(synth.getPlayHead(), 0.2);
         Render(synth.process, 100, 480);
-        Assert.Equal(new[] { 1.0, 1.5, 2.0, 6.0 }, calls);
+        Assert.Equal(new[] { 1.0, 1.5, 2.0, 5.6 }, calls.Select(t => Math.Round(t, 9)));
     }
 
     [Fact]
@@ -314,9 +340,9 @@ public class BluntTests
         piece.stopPiece(0.5);                              // at beat 4.2, so it stops at 4.7
         Render(synth.process, 190, 480);
         Assert.False(piece.isCurrentlyPlaying());
-        piece.resumePiece(0.0);                            // at beat 8
+        piece.resumePiece(0.0);                            // at beat 8: each waits what its delay had left
         Render(synth.process, 250, 480);
-        Assert.Equal(new[] { 0.0, 2.0, 4.0, 10.0, 12.0 }, first);
-        Assert.Equal(new[] { 1.0, 3.0, 10.0, 12.0 }, second);
+        Assert.Equal(new[] { 0.0, 2.0, 4.0, 9.3, 11.3 }, first.Select(t => Math.Round(t, 9)));
+        Assert.Equal(new[] { 1.0, 3.0, 9.3, 11.3 }, second.Select(t => Math.Round(t, 9)));
     }
 }

@@ -376,7 +376,11 @@ public class SceneScriptTests : IDisposable
         Mesh baked = go.GetComponent<MeshFilter>().sharedMesh;
         Assert.Equal(new Vector3(-1, -1, 1), shared.vertices[0]);
         Near(new Vector3(2, -2, 12), baked.vertices[0]);
-        Near(new Vector3(2, 0, 0), baked.normals[0]);
+        Near(new Vector3(1, 0, 0), baked.normals[0]);
+        // Stretched along x, a slanted normal leans away from x and stays of unit length.
+        Mesh slanted = new Mesh { vertices = new[] { Vector3.zero }, normals = new[] { new Vector3(1, 1, 0).normalized } };
+        Utils.ApplyTransform(slanted, Matrix4x4.TRS(Vector3.zero, Quaternion.identity, new Vector3(2, 1, 1)));
+        Near(new Vector3(1, 2, 0).normalized, slanted.normals[0]);
         Assert.Equal(Vector3.zero, go.transform.position);
         Assert.Equal(Quaternion.identity, go.transform.rotation);
         Assert.Equal(Vector3.one, go.transform.localScale);

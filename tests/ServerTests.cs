@@ -135,7 +135,7 @@ public class ServerTests : IClassFixture<CommandServerFixture>
     }
 
     [Fact]
-    public void BackQuoteOpensThePromptAndStopsPollingThenClosesIt()
+    public void BackQuoteOpensThePromptAndStopsPollingThenClosesItAndPollsAgain()
     {
         Start("dev1");
         Host.SetKey(KeyCode.BackQuote, true);
@@ -151,6 +151,7 @@ public class ServerTests : IClassFixture<CommandServerFixture>
         Host.SetKey(KeyCode.BackQuote, true);
         Host.Step();
         Assert.False(instructions.activeSelf || input.gameObject.activeSelf || confirm.activeSelf);
+        Assert.True(StepUntil(() => player.videoId == "vid2"));
     }
 
     [Fact]

@@ -19,6 +19,7 @@ public class DetectInternetSpeed : MonoBehaviour {
 
         var dt2 = System.DateTime.Now;
         Debug.Log(System.Math.Round(www.bytes.Length / 1024 / (dt2 - dt1).TotalSeconds, 2));
+        www.Dispose();
     }
 
 }

@@ -5,6 +5,7 @@ public class RandomizeConstantMotion : MonoBehaviour
 {
     ConstantMotion cm;
     float randomizeEveryNSeconds = 5f; 
+    System.Random random = new System.Random();
 
     // Start is called before the first frame update
     void Start()
@@ -42,7 +43,6 @@ public class RandomizeConstantMotion : MonoBehaviour
     ConstantMotion.RotationMode RandomMode()
     {
         System.Array values = System.Enum.GetValues(typeof(ConstantMotion.RotationMode));
-        System.Random random = new System.Random();
         ConstantMotion.RotationMode randomBar = (ConstantMotion.RotationMode)values.GetValue(random.Next(values.Length));
         return randomBar;
     }

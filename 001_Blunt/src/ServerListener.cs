@@ -86,6 +86,7 @@ public class ServerListener : MonoBehaviour
                 inputField.gameObject.SetActive(false);
                 enteringPrompt = false;
                 confirmObject.SetActive(false);
+                if (!string.IsNullOrEmpty(deviceID)) StartCoroutine(DownloadWebService());
             }
 
         }

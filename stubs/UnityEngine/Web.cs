@@ -10,7 +10,7 @@ using System.Threading.Tasks;
 namespace UnityEngine
 {
     // Downloads in the background; a coroutine that yields it resumes once it is done.
-    public class WWW : CustomYieldInstruction
+    public class WWW : CustomYieldInstruction, IDisposable
     {
         static readonly HttpClient client = new HttpClient();
         volatile bool done;
@@ -52,6 +52,9 @@ namespace UnityEngine
             }
             done = true;
         }
+
+        // Lets go of the downloaded data.
+        public void Dispose() { bytes = new byte[0]; }
     }
 
     public static class PlayerPrefs

@@ -36,10 +36,11 @@ namespace Solrifen
 		public static Mesh ApplyTransform(Mesh mesh, Matrix4x4 transform)
 		{
 			mesh.vertices = mesh.vertices.Select(v => transform.MultiplyPoint(v)).ToArray();
-			if (mesh.normals != null) mesh.normals = mesh.normals.Select(n => transform.MultiplyVector(n)).ToArray();
+			Matrix4x4 normalTransform = transform.inverse.transpose;
+			if (mesh.normals != null) mesh.normals = mesh.normals.Select(n => normalTransform.MultiplyVector(n).normalized).ToArray();
 			if (mesh.tangents != null) mesh.tangents = mesh.tangents
 				.Select(t => {
-					Vector3 xyz = transform.MultiplyVector(new Vector3(t.x, t.y, t.z));
+					Vector3 xyz = transform.MultiplyVector(new Vector3(t.x, t.y, t.z)).normalized;
 					return new Vector4(xyz.x, xyz.y, xyz.z, t.w);
 				}).ToArray();
 

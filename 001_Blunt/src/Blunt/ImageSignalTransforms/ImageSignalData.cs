@@ -321,14 +321,14 @@ namespace Blunt.ImageSignalTransforms
       // boxes gives 7 rows each, and the last 32 rows are skipped.
       uint pixelsPerBox        = yAxis / boxHorizontalCount;
       
-      uint clampKernelSize     = MathExt.min(kernelSizeInPixels, yAxis);
+      uint clampKernelSize     = MathExt.min(kernelSizeInPixels, xAxis);
       
       // Space left over along x around the kernel, floored at zero.
       uint remainder           = (uint)System.Math.Max((int)(xAxis - clampKernelSize), 0);
       
       // The offset relative to the available remaining space
       long remainderOffset     = (long)System.Math.Round((remainder * 0.5) + remainder * settings.offsetAxis * 0.5);
-      uint kernelOffset        = (uint)MathExt.confineTo(remainderOffset, 0, xAxis - kernelSizeInPixels);
+      uint kernelOffset        = (uint)MathExt.confineTo(remainderOffset, 0, xAxis - clampKernelSize);
       
       // Divide the vertical columns in equal pixel amounts
       // boxHorizontalCount represents the width across the image
@@ -359,7 +359,7 @@ namespace Blunt.ImageSignalTransforms
         else
         {
           // Swap axis to address width and height of image properly
-          for (uint k = 0; k < kernelSizeInPixels; ++k)
+          for (uint k = 0; k < clampKernelSize; ++k)
           {         
             uint hMul = (uint)(k + kernelOffset) * settings.imageWidth;      
   
@@ -401,12 +401,14 @@ namespace Blunt.ImageSignalTransforms
       
       uint pixelsPerBox        = yAxis / boxHorizontalCount;
       
-      uint clampKernelSize     = MathExt.min(kernelSizeInPixels, yAxis);
+      uint clampKernelSize     = MathExt.min(kernelSizeInPixels, xAxis);
       
+      // Space left over along x around the kernel, floored at zero.
+      uint remainder           = (uint)System.Math.Max((int)(xAxis - clampKernelSize), 0);
 
       // The offset relative to the available remaining space
-      long remainderOffset     = (long)System.Math.Round(xAxis * 0.5 + xAxis * settings.offsetAxis * 0.5);
-      uint kernelOffset        = (uint)MathExt.confineTo(remainderOffset, 0, xAxis - kernelSizeInPixels);
+      long remainderOffset     = (long)System.Math.Round((remainder * 0.5) + remainder * settings.offsetAxis * 0.5);
+      uint kernelOffset        = (uint)MathExt.confineTo(remainderOffset, 0, xAxis - clampKernelSize);
       
       // Divide the vertical columns in equal pixel amounts
       // boxHorizontalCount represents the width across the image
@@ -433,7 +435,7 @@ namespace Blunt.ImageSignalTransforms
         else
         {
           // Swap axis to address width and height of image properly
-          for (uint k = 0; k < kernelSizeInPixels; ++k)
+          for (uint k = 0; k < clampKernelSize; ++k)
           {         
             uint hMul = (uint)(k + kernelOffset) * settings.imageWidth;      
   

@@ -66,7 +66,7 @@ namespace Blunt.Synthesis
             var v = new Voice(this);
             v.midiNote = midiNote;
 
-            voices.Add(v);
+            addVoice(v);
 
             numVoices++;
             return v;
@@ -76,7 +76,7 @@ namespace Blunt.Synthesis
         {
             var v = new Voice(this);
 
-            voices.Add(v);
+            addVoice(v);
 
             numVoices++;
             return v;

@@ -140,7 +140,7 @@ namespace Blunt.Synthesis
       double[] bv = coeffs.blue.getData();
       
       float[] sine512 = EnvironmentTuning.sineLut512;
-      if (sine512.Length < bufferThree.Length)
+      if (sine512.Length < bufferThree[0].Length)
       {
         Debug.Log("Warning! GlobalData.sineLut is shorter than it's supposed to be!");
       }
@@ -330,7 +330,7 @@ namespace Blunt.Synthesis
     {
       Voice nvoice = new Voice(this);
       nvoice.midiNote = midiNote;
-      voices.Add(nvoice);
+      addVoice(nvoice);
       ++numVoices;
       return nvoice;
     }
@@ -338,7 +338,7 @@ namespace Blunt.Synthesis
     public Synthesis.Voice createVoice()
     {
       Voice nvoice = new Voice(this);
-      voices.Add(nvoice);
+      addVoice(nvoice);
       ++numVoices;
       return nvoice;
     }

@@ -37,6 +37,9 @@ namespace Blunt.Sound.GenerativeMusic
       
       public void disableAnyCallbacks()
       {
+        // Keeps only what is left of the delay, for resumeCallbacks.
+        if (isCallbackPending)
+          deltaTime = timeStamp + deltaTime - ph.getCurrentOffset();
         isCallbackPending = false;
       }
       
@@ -105,7 +108,10 @@ namespace Blunt.Sound.GenerativeMusic
           // callback fires on this pass, so it can be up to one processing block late.
           if (playbackTime >= dt_f)
           {
-            tokens[i].doCallback(p);
+            Token token = tokens[i];
+            token.doCallback(p);
+            // A callback that removed its own token moved the next one down to this index.
+            if (i >= tokens.Count || tokens[i] != token) --i;
           }
         }
       }

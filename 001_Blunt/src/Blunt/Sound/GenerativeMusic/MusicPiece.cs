@@ -122,7 +122,7 @@ namespace Blunt.Sound.GenerativeMusic
         i.rsl.resetSequencer();
       }
       isPlaying = false;
-      cbseq.removeToken(stopToken); // remove the current callback function from the callback list
+      cbseq.removeToken(t); // remove the current callback function from the callback list
     }
     
     // Stop all instruments then take them out of the running
