@@ -302,35 +302,16 @@ namespace UnityEngine
             }
         }
 
-        // Gauss-Jordan elimination with partial pivoting; a singular matrix gives zero.
+        // Handed on to System.Numerics; a singular matrix gives zero.
         public Matrix4x4 inverse
         {
             get
             {
-                double[,] a = new double[4, 8];
-                for (int i = 0; i < 4; i++)
-                {
-                    for (int j = 0; j < 4; j++) a[i, j] = this[i, j];
-                    a[i, 4 + i] = 1;
-                }
-                for (int c = 0; c < 4; c++)
-                {
-                    int p = c;
-                    for (int i = c + 1; i < 4; i++) if (Math.Abs(a[i, c]) > Math.Abs(a[p, c])) p = i;
-                    if (a[p, c] == 0) return new Matrix4x4();
-                    for (int j = 0; j < 8; j++) { double t = a[c, j]; a[c, j] = a[p, j]; a[p, j] = t; }
-                    double d = a[c, c];
-                    for (int j = 0; j < 8; j++) a[c, j] /= d;
-                    for (int i = 0; i < 4; i++)
-                    {
-                        if (i == c || a[i, c] == 0) continue;
-                        double f = a[i, c];
-                        for (int j = 0; j < 8; j++) a[i, j] -= f * a[c, j];
-                    }
-                }
+                System.Numerics.Matrix4x4 n = new System.Numerics.Matrix4x4();
+                for (int i = 0; i < 16; i++) n[i / 4, i % 4] = this[i / 4, i % 4];
                 Matrix4x4 r = new Matrix4x4();
-                for (int i = 0; i < 4; i++)
-                    for (int j = 0; j < 4; j++) r[i, j] = (float)a[i, 4 + j];
+                if (!System.Numerics.Matrix4x4.Invert(n, out n)) return r;
+                for (int i = 0; i < 16; i++) r[i / 4, i % 4] = n[i / 4, i % 4];
                 return r;
             }
         }
