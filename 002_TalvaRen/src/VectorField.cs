@@ -126,9 +126,7 @@ namespace TalvaRen
 
             // UnityEngine.Ray stores a normalized direction, so the force length equals magnitude
             // for any non-zero file vector.
-            Vector3 localForce = transform.TransformDirection(rays[i, j, k].direction) * magnitude;
-
-            return localForce;
+            return transform.TransformDirection(rays[i, j, k].direction) * magnitude;
         }
 
         /// <summary>
@@ -231,13 +229,12 @@ namespace TalvaRen
             if (bounds == null) CalculateBounds();
 
             this.numVectors = numVectors;
-            rays = new Ray[(int)numVectors.x, (int)numVectors.y, (int)numVectors.z];
+            rays = new Ray[numVectors.x, numVectors.y, numVectors.z];
 
-            xDelta = (float)size.x / (numVectors.x - 1);
-            yDelta = (float)size.y / (numVectors.y - 1);
-            zDelta = (float)size.z / (numVectors.z - 1);
+            xDelta = size.x / (numVectors.x - 1);
+            yDelta = size.y / (numVectors.y - 1);
+            zDelta = size.z / (numVectors.z - 1);
 
-            int k = 0;
             float x, y, z;
 
             for (int j = 0; j < numVectors.y; j++)
@@ -257,8 +254,6 @@ namespace TalvaRen
                         Ray ray = new Ray(localPos, Vector3.one);
 
                         rays[i, j, l] = ray;
-
-                        k++;
                     }
                 }
             }
@@ -333,11 +328,10 @@ namespace TalvaRen
 
             CalculateBounds();
 
-            xDelta = (float)size.x / (numVectors.x - 1);
-            yDelta = (float)size.y / (numVectors.y - 1);
-            zDelta = (float)size.z / (numVectors.z - 1);
+            xDelta = size.x / (numVectors.x - 1);
+            yDelta = size.y / (numVectors.y - 1);
+            zDelta = size.z / (numVectors.z - 1);
 
-            int k = 0;
             float x, y, z;
 
             for (int j = 0; j < numVectors.y; j++)
@@ -358,8 +352,6 @@ namespace TalvaRen
                         Ray ray = new Ray(localPos, dir.direction);
 
                         rays[i, j, l] = ray;
-
-                        k++;
                     }
                 }
             }

@@ -19,7 +19,7 @@ namespace TalvaRen
 
         int index;
         float timer;
-        float emissionRate;
+        float emissionInterval;
 
         ParticleSystem ps;
 
@@ -39,20 +39,19 @@ namespace TalvaRen
             emitParams.startColor = ps.startColor;
             emitParams.startSize = ps.startSize;
             emitParams.startLifetime = ps.startLifetime;
-            // Seconds between particles, not particles per second. A rate of 0 makes this
-            // infinite, so nothing is emitted.
-            emissionRate = 1f / ps.emission.rateOverTime.constant;
+            // A rate of 0 makes the interval infinite, so nothing is emitted.
+            emissionInterval = 1f / ps.emission.rateOverTime.constant;
         }
 
         void FixedUpdate()
         {
-            emissionRate = 1f / ps.emission.rateOverTime.constant;
+            emissionInterval = 1f / ps.emission.rateOverTime.constant;
             
-            if (timer > emissionRate)
+            if (timer > emissionInterval)
             {
                 // Example: at rate 20 the period is 0.05 s, so timer 0.12 emits 2. The leftover
                 // 0.02 is discarded when timer resets.
-                int count = (int)(timer / emissionRate);
+                int count = (int)(timer / emissionInterval);
                     
                 for (int i = 0; i < count; i++)
                 {
