@@ -88,9 +88,9 @@ namespace Blunt.Synthesis
             if (v != null)
             {
                 // Copy-on-write: the list in use is never changed in place, only replaced.
-                List<Voice> audioCallbackLocal = new List<Voice>(voices);
-                audioCallbackLocal.Add(v);
-                voices = audioCallbackLocal;
+                List<Voice> newList = new List<Voice>(voices);
+                newList.Add(v);
+                voices = newList;
             }
         }
 
@@ -99,24 +99,24 @@ namespace Blunt.Synthesis
             var v = newVoice as Voice;
             if (v != null)
             {
-                List<Voice> audioCallbackLocal = new List<Voice>(voices);
-                audioCallbackLocal.Remove(v);
-                voices = audioCallbackLocal;
+                List<Voice> newList = new List<Voice>(voices);
+                newList.Remove(v);
+                voices = newList;
             }
         }
 
         public void addSequencer(SynthSequenceCallback<FMSynth> cb)
         {
-            List<SynthSequenceCallback<FMSynth>> audioCallbackLocal = new List<SynthSequenceCallback<FMSynth>>(sequencers);
-            audioCallbackLocal.Add(cb);
-            sequencers = audioCallbackLocal;
+            List<SynthSequenceCallback<FMSynth>> newList = new List<SynthSequenceCallback<FMSynth>>(sequencers);
+            newList.Add(cb);
+            sequencers = newList;
         }
 
         public void removeSequencer(SynthSequenceCallback<FMSynth> cb)
         {
-            List<SynthSequenceCallback<FMSynth>> audioCallbackLocal = new List<SynthSequenceCallback<FMSynth>>(sequencers);
-            audioCallbackLocal.Remove(cb);
-            sequencers = audioCallbackLocal;
+            List<SynthSequenceCallback<FMSynth>> newList = new List<SynthSequenceCallback<FMSynth>>(sequencers);
+            newList.Remove(cb);
+            sequencers = newList;
 
         }
 
@@ -406,7 +406,7 @@ namespace Blunt.Synthesis
             Vector4f amplitude = new Vector4f(o.volume), sMax = new Vector4f();
             // One sample index per lane, so the four lanes of a vector are consecutive points on
             // the ramp.
-            Vector4f del = new Vector4f((float)smoothStepFilter.deltaSamples, (float)(smoothStepFilter.deltaSamples + 1), (float)(smoothStepFilter.deltaSamples + 2), (float)(smoothStepFilter.deltaSamples + 3));
+            Vector4f del = new Vector4f(smoothStepFilter.deltaSamples, smoothStepFilter.deltaSamples + 1, smoothStepFilter.deltaSamples + 2, smoothStepFilter.deltaSamples + 3);
             Vector4f omegaV = new Vector4f(smoothStepFilter.omega);
             Vector4f goalV = new Vector4f(smoothStepFilter.goal);
             Vector4f stV = new Vector4f(smoothStepFilter.startingValue);
@@ -456,10 +456,10 @@ namespace Blunt.Synthesis
         {
             // Log base two of the inverse normalized frequency, scaled by modulation depth, so the
             // envelope sweeps the cutoff in octaves.
-            Vector4f EWrapper = new Vector4f(Mathf.Log(1f / o.filter.normalizedFrequency)) * SimdExt.vLN2Rec;
-            var DCent = new Vector4f(o.modulationDepth);
+            Vector4f envelopeOctaves = new Vector4f(Mathf.Log(1f / o.filter.normalizedFrequency)) * SimdExt.vLN2Rec;
+            var depth = new Vector4f(o.modulationDepth);
 
-            EWrapper *= DCent;
+            envelopeOctaves *= depth;
 
             Vector4f overQ = new Vector4f(1f / o.filter.Q); // 1 / Q
 
@@ -476,10 +476,10 @@ namespace Blunt.Synthesis
 
             Vector4f mask;
 
-            Vector4f ModZValue = new Vector4f(-126.0f);
-            Vector4f PadM126 = new Vector4f(126.942696f);
+            Vector4f minExponent = new Vector4f(-126.0f);
+            Vector4f exponentBias = new Vector4f(126.942696f);
 
-            Vector4f VPH12 = new Vector4f(8388608.0f);
+            Vector4f mantissaScale = new Vector4f(8388608.0f);
             float[] envelopeRescale = envelopeBuffer.getData();
             // Writes one envelope value per sample into the shared envelope buffer, which is read
             // back four at a time below.
@@ -528,10 +528,10 @@ namespace Blunt.Synthesis
             for (int n = 0; n < nSamples; n += 4)
             {
                 // compute modded EF to push into freq
-                mask = VectorOperations.Max(mod.GetVector(n), ModZValue);
+                mask = VectorOperations.Max(mod.GetVector(n), minExponent);
 
-                mask += envelopeRescale.GetVector(n) * EWrapper;
-                mask = (mask + PadM126) * VPH12;
+                mask += envelopeRescale.GetVector(n) * envelopeOctaves;
+                mask = (mask + exponentBias) * mantissaScale;
                 // The summed exponent is biased by about 126.94 and scaled by 2^23, so as integer
                 // bits it reads as a float near 2 to that power: a cheap exp2 that turns the
                 // modulator and envelope into a cutoff multiplier.
@@ -649,7 +649,7 @@ namespace Blunt.Synthesis
             var finVecOne = SimdExt.vOne;
 
             // Envelope - Yikes, that's a lot of vectors
-            Vector4f constModulator = new Vector4f(64f), oneModulatee;
+            Vector4f floorOffset = new Vector4f(64f), turns;
 
             var envelope = o.envelope;
 
@@ -708,21 +708,21 @@ namespace Blunt.Synthesis
             {
                 // w_t offset only fmIndex remain
                 containerV = chunkZeroOmega + mod.GetVector(n) * fmIndex;
-                oneModulatee = facVec * containerV;
+                turns = facVec * containerV;
 
                 // Round down by truncating a positively offset value
                 //   See http://stackoverflow.com/questions/14650885/how-to-truncate-float-values-in-a-vector-in-sse2/14650902#14650902
                 //
-                oneModulatee += constModulator;
+                turns += floorOffset;
 
                 // Casting to int truncates toward zero; adding 64 first keeps the value positive
                 // so truncation acts as floor. This holds only while the phase stays above -64
                 // turns.
-                oneModulatee = new Vector4f((int)oneModulatee.X, (int)oneModulatee.Y, (int)oneModulatee.Z, (int)oneModulatee.W);
-                oneModulatee -= constModulator;
+                turns = new Vector4f((int)turns.X, (int)turns.Y, (int)turns.Z, (int)turns.W);
+                turns -= floorOffset;
                 // Wraps the phase into one period and then shifts by pi, giving a range of about
                 // -pi to pi for the parabola approximation.
-                containerV -= oneModulatee * PiTwo;
+                containerV -= turns * PiTwo;
                 containerV -= piVector;
 
                 // Parabolic sine approximation b*x + c*x*|x|; masking with the sign mask clears

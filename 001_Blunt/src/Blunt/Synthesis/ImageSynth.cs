@@ -82,7 +82,7 @@ namespace Blunt.Synthesis
       setCutThreshold(-110.0f);
       numSamplesToCut = (int)EnvironmentTuning.sampleRate / 4; // quarter second should be plenty
 
-      synthesisRate = 0;
+      lastResynthesizeTime = 0;
       
       for (int i = 0; i < 2; ++i)
       {
@@ -118,8 +118,8 @@ namespace Blunt.Synthesis
     {
       // du is the time since the previous call. It later sets how fast playback crossfades into
       // the new waveform.
-      float du = Time.time - synthesisRate;
-      synthesisRate = Time.time;
+      float du = Time.time - lastResynthesizeTime;
+      lastResynthesizeTime = Time.time;
       
       // Don't resynthesize if already synthed for this time. Should be time sensitive
       // but unless things go really wrong then its not going to be doing resynth that often
@@ -225,12 +225,11 @@ namespace Blunt.Synthesis
             bufferThree[1][i] += interpolatedSample * gm;                             // Add this into the buffer appropriately
                         
             po += da;
-            // Wraps the phase back into the 512-entry table. bufferSize is 512, so it matches the
-            // divisor.
-            po -= (int)(po / 512.0f) * bufferSize;
+            // Wraps the phase back into the 512-entry table.
+            po -= (int)(po / bufferSize) * bufferSize;
             
             pf += db;
-            pf -= (int)(pf / 512.0f) * bufferSize;
+            pf -= (int)(pf / bufferSize) * bufferSize;
           }
           
           // t = this harmonic
@@ -292,7 +291,7 @@ namespace Blunt.Synthesis
     
     public int lengthAverage = 8;
 
-    private float synthesisRate;
+    private float lastResynthesizeTime;
     private float actualSynthTime;
     public float synthesisFps;
     private CResizableContainer<float> envBuf = new CResizableContainer<float>();
@@ -495,7 +494,7 @@ namespace Blunt.Synthesis
             voiceBufData[i + 1] += outRight * envScale;
             
             ph += sy;
-            ph -= (int)(ph / 512.0f) * bufferSize;
+            ph -= (int)(ph / bufferSize) * bufferSize;
             
             pctX += deltaXpct;
           }
