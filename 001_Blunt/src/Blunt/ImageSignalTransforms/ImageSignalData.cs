@@ -199,14 +199,6 @@ namespace Blunt.ImageSignalTransforms
   {
     public static ColourComponent majorColourComponent(ColourImageCoeffs1D image)
     {
-      // l_R, l_G and l_B
-      var components = new[] 
-      { 
-        image.red.getData(),
-        image.green.getData(),
-        image.blue.getData() 
-      };
-      
       double[] r = image.red.getData();
       double[] g = image.green.getData();
       double[] b = image.blue.getData();
@@ -344,7 +336,7 @@ namespace Blunt.ImageSignalTransforms
         {
           for (uint j = 0; j < pixelsPerBox; ++j)
           {
-            uint hMul = (uint)((j + (i * pixelsPerBox)) * settings.imageWidth);
+            uint hMul = (j + (i * pixelsPerBox)) * settings.imageWidth;
             
             for (uint k = 0; k < clampKernelSize; ++k)
             {
@@ -361,13 +353,13 @@ namespace Blunt.ImageSignalTransforms
           // Swap axis to address width and height of image properly
           for (uint k = 0; k < clampKernelSize; ++k)
           {         
-            uint hMul = (uint)(k + kernelOffset) * settings.imageWidth;      
+            uint hMul = (k + kernelOffset) * settings.imageWidth;      
   
             for (uint j = 0; j < pixelsPerBox; ++j)
             {            
               // The column index runs from the right edge (imageWidth - 1) leftwards, which
               // mirrors the boxes along x.
-              uint pixel = (uint)(settings.imageWidth - 1 - (j + (i * pixelsPerBox)) + hMul);
+              uint pixel = settings.imageWidth - 1 - (j + (i * pixelsPerBox)) + hMul;
 
               sumR  += image[pixel].r;
               sumG  += image[pixel].g;
@@ -422,7 +414,7 @@ namespace Blunt.ImageSignalTransforms
         {
           for (uint j = 0; j < pixelsPerBox; ++j)
           {
-            uint hMul = (uint)((j + (i * pixelsPerBox)) * settings.imageWidth);
+            uint hMul = (j + (i * pixelsPerBox)) * settings.imageWidth;
             
             for (uint k = 0; k < clampKernelSize; ++k)
             {
@@ -437,11 +429,11 @@ namespace Blunt.ImageSignalTransforms
           // Swap axis to address width and height of image properly
           for (uint k = 0; k < clampKernelSize; ++k)
           {         
-            uint hMul = (uint)(k + kernelOffset) * settings.imageWidth;      
+            uint hMul = (k + kernelOffset) * settings.imageWidth;      
   
             for (uint j = 0; j < pixelsPerBox; ++j)
             {            
-              uint pixel = (uint)(settings.imageWidth - 1 - (j + (i * pixelsPerBox)) + hMul);
+              uint pixel = settings.imageWidth - 1 - (j + (i * pixelsPerBox)) + hMul;
 
               sum  += image[pixel].r + image[pixel].g + image[pixel].b;
             }

@@ -24,7 +24,7 @@ namespace Blunt.Synthesis {
             // The fraction of one beat this block covers, so nSamples / samplesPerBeat.
             quantization = 1f / ((float)EnvironmentTuning.samplesPerBeat / (float)nSamples);
             timeInSeconds = (EnvironmentTuning.deltaT * nTotalSamples);
-            preciseTiming = (double)nTotalSamples / (double)EnvironmentTuning.samplesPerBeat;
+            preciseTiming = nTotalSamples / EnvironmentTuning.samplesPerBeat;
             int intPortion = (int)preciseTiming;
             // Assumes four beats per bar: beat 9.5 gives bar 2, beat 1, fraction 0.5, and 8
             // divisions.
@@ -32,7 +32,7 @@ namespace Blunt.Synthesis {
             beats = intPortion & 3;
             fractionateBeat = (float)(preciseTiming - intPortion);
             // Sixteen divisions per beat, so the range is 0 to 15.
-            divs = (int)(fractionateBeat * 16);
+            divs = (int)(fractionateBeat * EnvironmentTuning.divsPerBeat);
         }
 
         //a structure to precisely inquire up to a single beat in time
@@ -70,7 +70,7 @@ namespace Blunt.Synthesis {
         public static TimeOffset createTimeOffset(int abars, int abeats, int adivs, float afraction) {
             TimeOffset result;
             // Four beats per bar; fraction is in beats.
-            result.beats = (abars * 4) + abeats + (adivs * EnvironmentTuning.reciprocalDivsPerBeat) + afraction;
+            result.beats = (abars * EnvironmentTuning.beatsPerBar) + abeats + (adivs * EnvironmentTuning.reciprocalDivsPerBeat) + afraction;
             return result;
         }
 
@@ -92,7 +92,7 @@ namespace Blunt.Synthesis {
                 + (fraction * EnvironmentTuning.reciprocalBeatsPerBar);
             int targetIntegerPart = (int)targetPreciseTiming;
             abars += targetIntegerPart;
-            targetPreciseTiming -= (int)targetIntegerPart;
+            targetPreciseTiming -= targetIntegerPart;
 
             // The position inside the current cycle of abars bars; with abars zero the target
             // falls within the current bar.
@@ -106,7 +106,7 @@ namespace Blunt.Synthesis {
             } else {
                 result.beats = abars + targetPreciseTiming - (barRemainder + currentFractionalPart);
             }
-            result.beats *= 4;
+            result.beats *= EnvironmentTuning.beatsPerBar;
 
             return result;
         }
@@ -127,7 +127,7 @@ namespace Blunt.Synthesis {
                 + (fraction * EnvironmentTuning.reciprocalBeatsPerBar);
             int targetIntegerPart = (int)targetPreciseTiming;
             abars += targetIntegerPart;
-            targetPreciseTiming -= (int)targetIntegerPart;
+            targetPreciseTiming -= targetIntegerPart;
 
             int barRemainder = abars > 0 ? currentIntegerPart % abars : 0;
             double currentFractionalPart = currentPreciseTiming - currentIntegerPart;
@@ -138,7 +138,7 @@ namespace Blunt.Synthesis {
             } else {
                 result.beats = abars + targetPreciseTiming - (barRemainder + currentFractionalPart);
             }
-            result.beats *= 4;
+            result.beats *= EnvironmentTuning.beatsPerBar;
             
             return result;
         }
@@ -150,7 +150,7 @@ namespace Blunt.Synthesis {
 
         public TimeOffset getDistanceToNextDivision() {
             // Measured in sixteenths of a beat: beat 2.03 gives (33 - 32.48) / 16 = 0.0325 beats.
-            return (System.Math.Ceiling(preciseTiming * 16) - preciseTiming * 16) / 16;
+            return (System.Math.Ceiling(preciseTiming * EnvironmentTuning.divsPerBeat) - preciseTiming * EnvironmentTuning.divsPerBeat) / EnvironmentTuning.divsPerBeat;
         }
         
         public TimeOffset getCurrentOffset() {

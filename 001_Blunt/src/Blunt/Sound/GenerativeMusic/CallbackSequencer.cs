@@ -64,7 +64,7 @@ namespace Blunt.Sound.GenerativeMusic
         isCallbackPending = false;
         // Zeroing before the callback lets the callback schedule itself again with callbackIn
         // without that being cleared afterwards.
-        timeStamp = deltaTime = (PlayHead.TimeOffset)0.0;
+        timeStamp = deltaTime = 0.0;
         
         // Do the callback
         callback(this, ph);

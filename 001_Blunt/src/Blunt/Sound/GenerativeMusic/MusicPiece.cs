@@ -37,7 +37,7 @@ namespace Blunt.Sound.GenerativeMusic
         if (rsl.isStartAndNotZero(p) == true)
         {
           // Skip and call back next frame
-          t.callbackIn((PlayHead.TimeOffset)rsl.getNextMoment(p));
+          t.callbackIn(rsl.getNextMoment(p));
         }
         else
         {
@@ -46,7 +46,7 @@ namespace Blunt.Sound.GenerativeMusic
           sequencer.playNotes(buffer, nia);
         
           // call me back when needed.
-          t.callbackIn((PlayHead.TimeOffset)nm);
+          t.callbackIn(nm);
         }
       }
     }
