@@ -43,7 +43,6 @@ public class RandomizeConstantMotion : MonoBehaviour
     ConstantMotion.RotationMode RandomMode()
     {
         System.Array values = System.Enum.GetValues(typeof(ConstantMotion.RotationMode));
-        ConstantMotion.RotationMode randomBar = (ConstantMotion.RotationMode)values.GetValue(random.Next(values.Length));
-        return randomBar;
+        return (ConstantMotion.RotationMode)values.GetValue(random.Next(values.Length));
     }
 }

@@ -102,8 +102,8 @@ public class ShaderAutomator : MonoBehaviour
 
                 case ShaderVariableType._vector3:
                     // Drops w before scaling, so the shader receives w = 0.
-                    Vector3 finVectComps3 = (Vector3)svs.vectorComponents;
-                    mat.SetVector(svs.name, (Vector4)(indepVal * finVectComps3));
+                    Vector3 finVectComps3 = svs.vectorComponents;
+                    mat.SetVector(svs.name, indepVal * finVectComps3);
                     break;
 
                 case ShaderVariableType._vector4:

@@ -24,15 +24,15 @@ public class SpawnHexGrid : MonoBehaviour
 			for (float x = -width; x <= width; x++)
 			{
 				// Offset along world forward, not along the camera's facing.
-				Vector3 finSpawnScale = cam.position + (Vector3.forward * offsetFromCam);
-				finSpawnScale.x += x * scale;
+				Vector3 spawnPos = cam.position + (Vector3.forward * offsetFromCam);
+				spawnPos.x += x * scale;
 				// Alternate rows shift by hexOffsetAmt; the first row is unshifted.
 				if (hexOffset)
 				{
-					finSpawnScale.x += hexOffsetAmt;
+					spawnPos.x += hexOffsetAmt;
 				}
-				finSpawnScale.y += y * scale;
-				GameObject inst1 = Instantiate(spawnee, finSpawnScale, Quaternion.identity);
+				spawnPos.y += y * scale;
+				Instantiate(spawnee, spawnPos, Quaternion.identity);
 			}
 
 			hexOffset = !hexOffset;

@@ -15,7 +15,7 @@ public class SpawnMany : MonoBehaviour
 		for (int i = 0; i < num; i++)
 		{
 			// Runs from 0.01 up to just under 1.01. For example, with num 30 and i 15 it is 0.51.
-			float finScale = (float)i / (float)num + .01f;
+			float finScale = (float)i / num + .01f;
 			GameObject inst = Instantiate(obj, transform.position, Quaternion.identity);
 			if (inst.GetComponent<SlerpyRotate>() != null)
 			{
